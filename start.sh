@@ -35,8 +35,8 @@ mariadb "$db" < "$root/001_PasswordChanger/src/PasswordChanger/PWCUser.sql"
 # The directory that the Active Directory stand-in works on
 [ -f "$run/directory.txt" ] || sed "s/@TODAY@/$(date +%FT%T)/g" "$root/stubs/AccountManagement/directory.txt" > "$run/directory.txt"
 
-# Mail is kept in $run/mail.mbox
-setsid /usr/bin/python3 -m aiosmtpd -n -l "127.0.0.1:$smtp" -c aiosmtpd.handlers.Mailbox "$run/mail.mbox" > "$run/smtp.log" 2>&1 &
+# Mail is kept in the Maildir folder $run/mail
+setsid /usr/bin/python3 -m aiosmtpd -n -l "127.0.0.1:$smtp" -c aiosmtpd.handlers.Mailbox "$run/mail" > "$run/smtp.log" 2>&1 &
 echo $! > "$run/smtp.pid"
 
 PWC_DIRECTORY=$run/directory.txt setsid fastcgi-mono-server4 "/applications=/:$site" "/socket=tcp:127.0.0.1:$((port + 1000))" > "$run/fastcgi.log" 2>&1 &

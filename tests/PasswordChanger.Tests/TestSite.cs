@@ -80,7 +80,7 @@ namespace PasswordChanger.Tests
     public static class Backend
     {
         private static readonly string DirectoryFile = Environment.GetEnvironmentVariable("PWC_DIRECTORY");
-        public static readonly string Mailbox = Path.Combine(Environment.GetEnvironmentVariable("PWC_RUN"), "mail.mbox");
+        private static readonly string Maildir = Path.Combine(Environment.GetEnvironmentVariable("PWC_RUN"), "mail", "new");
         private static int count;
 
         // Adds a user to the directory and returns its user name; the surname is the user name too
@@ -89,7 +89,7 @@ namespace PasswordChanger.Tests
             string name = "user" + DateTime.Now.Ticks % 100000000 + "x" + ++count;
             string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
             File.AppendAllText(DirectoryFile, String.Join("\t", "user", name, name + "@corp.example",
-                "S-1-5-21-1-2-3-" + DateTime.Now.Ticks % 1000000000 + count, "Given", name, password,
+                "S-1-5-21-1-2-" + DateTime.Now.Ticks % 1000000000 + "-" + count, "Given", name, password,
                 lastPasswordSet == "now" ? now : lastPasswordSet, "false", lockedOut ? now : "-") + "\n");
             return name;
         }
@@ -121,6 +121,10 @@ namespace PasswordChanger.Tests
             }
         }
 
-        public static string Mail() { return File.Exists(Mailbox) ? File.ReadAllText(Mailbox) : ""; }
+        // The mails that the SMTP server received, oldest first
+        public static string[] Mails()
+        {
+            return Directory.Exists(Maildir) ? Directory.GetFiles(Maildir).OrderBy(File.GetLastWriteTime).Select(File.ReadAllText).ToArray() : new string[0];
+        }
     }
 }

@@ -32,7 +32,7 @@ namespace PasswordChanger
             {
                 Configuration config = WebConfigurationManager.OpenWebConfiguration("~");
                 config.ConnectionStrings.ConnectionStrings["PasswordChangerEntities"].ConnectionString = value;
-                config.Save(ConfigurationSaveMode.Modified);
+                config.Save(ConfigurationSaveMode.Full);
             }
         }
 
@@ -45,9 +45,8 @@ namespace PasswordChanger
         private static void Set(string key, string value)
         {
             Configuration config = WebConfigurationManager.OpenWebConfiguration("~");
-            config.AppSettings.Settings.Remove(key);
-            config.AppSettings.Settings.Add(key, value);
-            config.Save(ConfigurationSaveMode.Modified);
+            config.AppSettings.Settings[key].Value = value;
+            config.Save(ConfigurationSaveMode.Full);
         }
     }
 }
