@@ -68,6 +68,7 @@ nginx -c "$run/nginx.conf"
 # The first request compiles the pages
 for i in $(seq 1 120); do
     curl -sf -o /dev/null "http://127.0.0.1:$port/Login.aspx" && break
+    [ "$i" = 120 ] && { echo "The site did not answer; see $run/fastcgi.log" >&2; exit 1; }
     sleep 1
 done
 echo "PasswordChanger: http://127.0.0.1:$port/Login.aspx"

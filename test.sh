@@ -1,7 +1,7 @@
 #!/bin/bash
 # Runs the tests: builds, starts on 127.0.0.1 a copy of the site with its own database, mailbox and directory file,
 # runs the tests over HTTP and stops what it started. Exits non-zero when a test fails.
-set -e
+set -e -o pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 export PWC_RUN=$root/run-tests PWC_PORT=8180 PWC_SMTP_PORT=2625 PWC_DB=passwordchanger_tests PWC_COPY=1
 export PWC_DIRECTORY=$PWC_RUN/directory.txt
