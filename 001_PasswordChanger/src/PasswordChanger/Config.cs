@@ -38,8 +38,7 @@ namespace PasswordChanger
 
         private static string Get(string key)
         {
-            KeyValueConfigurationElement setting = WebConfigurationManager.OpenWebConfiguration("~").AppSettings.Settings[key];
-            return setting == null ? null : setting.Value;
+            return WebConfigurationManager.OpenWebConfiguration("~").AppSettings.Settings[key].Value;
         }
 
         private static void Set(string key, string value)
