@@ -24,7 +24,7 @@ if [ "$PWC_COPY" = 1 ]; then
     rm -rf "$run/site"
     cp -r "$site" "$run/site"
     site=$run/site
-    sed -i -e "s/\"SmtpPort\" value=\"[0-9]*\"/\"SmtpPort\" value=\"$smtp\"/" -e "s/Initial Catalog=[^;]*;/Initial Catalog=$db;/" "$site/Web.config"
+    sed -i -e "s/\"SmtpPort\" value=\"[0-9]*\"/\"SmtpPort\" value=\"$smtp\"/" -e "s/Initial Catalog=[^;]*;/Initial Catalog=$db;/" -e "s#\"SiteURL\" value=\"[^\"]*\"#\"SiteURL\" value=\"http://127.0.0.1:$port\"#" "$site/Web.config"
 fi
 
 # Database, its user and the schema

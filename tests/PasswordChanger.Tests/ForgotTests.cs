@@ -14,12 +14,13 @@ namespace PasswordChanger.Tests
             new Browser().Login(user, "Secret#1").Press("btnRecoveryAddress", "txtRecoveryAddress", user + "@example.org").Press("btnLogout");
             Backend.ChangeUser(user, 9, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
 
-            Browser browser = new Browser().Open("Login.aspx").Press("btnForgot", "txtUser", user);
+            Browser browser = new Browser().Open(Browser.Site.ToString().Replace("127.0.0.1", "localhost") + "Login.aspx").Press("btnForgot", "txtUser", user);
             Assert.Equal("Email Sent", browser.Text("lblResults"));
             string mail = Backend.Mails().Last().Replace("=\n", "").Replace("=3D", "=");
             Assert.Contains("To: " + user + "@example.org", mail);
             Assert.Contains("Subject: Reset Password", mail);
             string link = Regex.Match(mail, "http://\\S+/Change\\.aspx\\?rk=[0-9a-f-]{36}").Value;
+            Assert.StartsWith(Browser.Site.ToString(), link);
 
             browser.Open(link);
             Assert.Equal("Change.aspx", browser.Page);

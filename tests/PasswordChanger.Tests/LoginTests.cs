@@ -39,7 +39,8 @@ namespace PasswordChanger.Tests
                 Browser browser = new Browser().Login(user, "Secret#1");
 
                 Assert.Equal("Change.aspx", browser.Page);
-                Assert.StartsWith("Your password is expired!", browser.Text("lblResults"));
+                Assert.Contains("Your password is expired!<br>Be sure you update it", browser.Html);
+                Assert.Contains("<span id=\"lblResults\">&lt;b&gt;x&lt;/b&gt;</span>", browser.Open("Change.aspx?msg=<b>x</b>").Html);
 
                 browser.Press("btnChange", "txtNewPass1", "Changed#2", "txtNewPass2", "Changed#2", "txtEmail", user + "@example.org");
                 Assert.Equal("Overview.aspx", browser.Page);
@@ -57,6 +58,7 @@ namespace PasswordChanger.Tests
             browser.Press("btnRecoveryAddress", "txtRecoveryAddress", user + "@example.org");
             Assert.Equal("Email Modified", browser.Text("lblResults"));
             Assert.Equal(user + "@example.org", browser.Open("Overview.aspx").Text("txtRecoveryAddress"));
+            Assert.Contains("<span id=\"lblResults\">&lt;b&gt;x&lt;/b&gt;</span>", browser.Open("Overview.aspx?msg=<b>x</b>").Html);
         }
 
         [Fact]
@@ -80,6 +82,7 @@ namespace PasswordChanger.Tests
             browser.Open("Overview.aspx");
             Assert.Equal("Login.aspx", browser.Page);
             Assert.Equal("Invalid session key", browser.Text("lblResults"));
+            Assert.Contains("<span id=\"lblResults\">&lt;b&gt;x&lt;/b&gt;</span>", browser.Open("Login.aspx?msg=<b>x</b>").Html);
         }
 
         [Fact]

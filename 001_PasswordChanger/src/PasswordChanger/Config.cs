@@ -24,6 +24,7 @@ namespace PasswordChanger
         public static string SmtpPass { get { return Get("SmtpPass"); } set { Set("SmtpPass", value); } }
         public static bool SMTPSSL { get { return bool.Parse(Get("SMTPSSL")); } set { Set("SMTPSSL", value.ToString()); } }
         public static string BlacklistedDomains { get { return Get("BlacklistedDomains"); } set { Set("BlacklistedDomains", value); } }
+        public static string SiteURL { get { return Get("SiteURL"); } }
 
         public static string ConnectionString
         {

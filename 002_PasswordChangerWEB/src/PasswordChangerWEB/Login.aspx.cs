@@ -11,7 +11,7 @@ namespace PasswordChangerWEB
         #endregion
 
         #region GLOBALS
-        private string ErrorMessage { get { return Request.QueryString["msg"] != null ? Request.QueryString["msg"].ToString() : null; } }
+        private string ErrorMessage { get { return Request.QueryString["msg"] != null ? Server.HtmlEncode(Request.QueryString["msg"].ToString()) : null; } }
         private string GetGlobalResource(string Key) { return ((GetGlobalResourceObject("GlobalResources", Key) != null) ? GetGlobalResourceObject("GlobalResources", Key).ToString() : String.Format("Add {0} to resx file", Key)); }
         #endregion
 
@@ -60,7 +60,7 @@ namespace PasswordChangerWEB
             PasswordHelper helper = new PasswordHelper();
             PasswordHelper.ResultMessage results = helper.Load(username);  // This loads the user up and validates if the username is complete in the system.
 
-            string passwordResetLink = $"{Request.Url.OriginalString.Replace(Request.Url.PathAndQuery, "")}/{Request.ApplicationPath}/Change.aspx";
+            string passwordResetLink = $"{Config.SiteURL}/{Request.ApplicationPath}/Change.aspx";
             string htmlBody = Server.HtmlDecode(GetGlobalResource("EmailHTMLBody"));
             string txtBody = GetGlobalResource("EmailTXTBody");
             string EmailSubject = GetGlobalResource("EmailSubject");
