@@ -5,7 +5,7 @@
 # to serve a copy of the site folder.
 set -e
 root=$(cd "$(dirname "$0")" && pwd)
-site=$root/002_PasswordChangerWEB/src/PasswordChangerWEB
+site=$root/src/PasswordChangerWEB
 run=${PWC_RUN:-$root/run}
 port=${PWC_PORT:-8080}
 smtp=${PWC_SMTP_PORT:-2525}
@@ -30,7 +30,7 @@ fi
 # Database, its user and the schema
 service mariadb status >/dev/null 2>&1 || service mariadb start
 mariadb -e "CREATE DATABASE IF NOT EXISTS \`$db\`; CREATE USER IF NOT EXISTS 'pwc'@'localhost' IDENTIFIED BY 'Pwc#Database1'; GRANT ALL ON \`$db\`.* TO 'pwc'@'localhost';"
-mariadb "$db" < "$root/001_PasswordChanger/src/PasswordChanger/PWCUser.sql"
+mariadb "$db" < "$root/src/PasswordChanger/PWCUser.sql"
 
 # The directory that the Active Directory stand-in works on
 [ -f "$run/directory.txt" ] || sed "s/@TODAY@/$(date +%FT%T)/g" "$root/stubs/AccountManagement/directory.txt" > "$run/directory.txt"
