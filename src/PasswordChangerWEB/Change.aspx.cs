@@ -12,7 +12,7 @@ namespace PasswordChangerWEB
         #endregion
 
         #region GLOBALS
-        private string ErrorMessage { get { return Request.QueryString["msg"] != null ? Server.HtmlEncode(Request.QueryString["msg"].ToString()).Replace("&lt;br&gt;", "<br>") : null; } }
+        private string ErrorMessage { get { return Request.QueryString["msg"] != null ? Server.HtmlEncode(Request.QueryString["msg"]).Replace("&lt;br&gt;", "<br>") : null; } }
         private string GetGlobalResource(string Key) { return ((GetGlobalResourceObject("GlobalResources", Key) != null) ? GetGlobalResourceObject("GlobalResources", Key).ToString() : String.Format("Add {0} to resx file", Key)); }
         #endregion
 
@@ -21,7 +21,7 @@ namespace PasswordChangerWEB
         {
             if (IsPostBack) { return; }
 
-            string resetToken = Request.QueryString["rk"] == null ? null : Request.QueryString["rk"].ToString(); ;
+            string resetToken = Request.QueryString["rk"];
             PasswordHelper helper = new PasswordHelper();
             PasswordHelper.ResultMessage results = string.IsNullOrEmpty(resetToken) ? helper.LoadWithSessionKey(currentSession.SessionKey) : helper.LoadWithResetKey(resetToken);
             if (results == PasswordHelper.ResultMessage.Success)
@@ -58,7 +58,7 @@ namespace PasswordChangerWEB
                 return;
             }
 
-            string resetToken = Request.QueryString["rk"] == null ? null : Request.QueryString["rk"].ToString(); ;
+            string resetToken = Request.QueryString["rk"];
             PasswordHelper helper = new PasswordHelper();
             PasswordHelper.ResultMessage ldapResults = string.IsNullOrEmpty(resetToken) ? helper.LoadWithSessionKey(currentSession.SessionKey) : helper.LoadWithResetKey(resetToken);
             if (ldapResults == PasswordHelper.ResultMessage.Success)
@@ -83,7 +83,7 @@ namespace PasswordChangerWEB
                     }
                 }
 
-                PasswordHelper.ResultMessage results = helper.ChangePassword(txtNewPass2.Text, currentSession.UserPassword); ;
+                PasswordHelper.ResultMessage results = helper.ChangePassword(txtNewPass2.Text, currentSession.UserPassword);
                 if (results == PasswordHelper.ResultMessage.Success)
                 {
                     if (string.IsNullOrEmpty(currentSession.SessionKey))
@@ -116,7 +116,7 @@ namespace PasswordChangerWEB
 
         protected void btnCancel_Click(object sender, EventArgs e)
         {
-            string resetToken = Request.QueryString["rk"] == null ? null : Request.QueryString["rk"].ToString(); ;
+            string resetToken = Request.QueryString["rk"];
             if (string.IsNullOrEmpty(resetToken))
             {
                 Response.Redirect("Overview.aspx", false);
